@@ -203,14 +203,15 @@ namespace hookE15Store
 					RegistryKey key = Registry.LocalMachine;
 					RegistryKey sk1 = key.OpenSubKey(SMEX_REGISTRY_LOCATION, true);
 
-					m_cpuUsageSwitch = (int) sk1.GetValue("CpuUsageControlSwitch");
+					int cpuUsageSwitch = (int) sk1.GetValue("CpuUsageControlSwitch");
 					m_cpuUsage = (int)sk1.GetValue("CpuUsageMsSs");
+					m_cpuUsageSwitch = cpuUsageSwitch;
 
 					utilDebug.LogMsg("CPU usage switch: " + m_cpuUsageSwitch.ToString(), "Utilities.GetFeatureRequiredInfo()");
 					utilDebug.LogMsg("CPU usage: " + m_cpuUsage.ToString(), "Utilities.GetFeatureRequiredInfo()");
 
-					// The timestamp is set only after both values are read. After a failure the
-					// next call retries, and the earlier values stay in effect.
+					// The fields and the timestamp are set only after both values are read. After a
+					// failure the next call retries, and the earlier values stay in effect.
 					m_lastGetInfoTime = currTimeSpn;
                 }
                 catch (Exception ex)

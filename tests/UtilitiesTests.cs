@@ -80,11 +80,16 @@ namespace hookE15Store.Tests
 		[Fact]
 		public void CpuUsageControl_SwitchedOffReturnsWithoutABaseline()
 		{
+			// A failed read keeps the earlier, switched-off settings; a read holds for 10 s, so it
+			// comes first.
 			RegistryKey key = CreateKey();
+			key.SetValue("CpuUsageControlSwitch", 1, RegistryValueKind.DWord);
+			TimeSpan prevThreadTime = TimeSpan.Zero;
+			Assert.True(Utilities.CpuUsageControl(ref prevThreadTime));
+			Assert.Equal(TimeSpan.Zero, prevThreadTime);
+
 			key.SetValue("CpuUsageControlSwitch", 0, RegistryValueKind.DWord);
 			key.SetValue("CpuUsageMsSs", 25, RegistryValueKind.DWord);
-			TimeSpan prevThreadTime = TimeSpan.Zero;
-
 			Assert.True(Utilities.CpuUsageControl(ref prevThreadTime));
 			Assert.Equal(TimeSpan.Zero, prevThreadTime);
 		}
