@@ -74,7 +74,8 @@ namespace hookE15Store
 
 							// Sleep is set so that busy time over busy plus sleep equals the
 							// limit. Example: 300 ms spent at a 25 percent limit gives 300 / 25 *
-							// 75 = 900 ms of sleep. A limit of zero here divides by zero.
+							// 75 = 900 ms of sleep. A limit of zero or less switches the control
+							// off when it is read, so it never gets here.
 							int sleepMSec = (int)(((timeSpent.TotalMilliseconds) / m_cpuUsage) * (double)(100 - m_cpuUsage));
 							utilDebug.LogMsg("Sleep this thread for " + sleepMSec.ToString() + " milliseconds", "Utilities.CpuUsageControl()");
 							Thread.Sleep(sleepMSec);
@@ -98,16 +99,17 @@ namespace hookE15Store
 			try
 			{
 				RegistryKey key = Registry.LocalMachine;
-				RegistryKey sk1 = key.OpenSubKey(SMEX_REGISTRY_LOCATION, true);
-
-				object value = sk1.GetValue("LocalEwsPos");
-				if (value == null)
+				using (RegistryKey sk1 = key.OpenSubKey(SMEX_REGISTRY_LOCATION, true))
 				{
-					ews = "https://" + GetLocalFQDN() + ":444";
-				}
-				else
-				{
-					ews = (string) value;
+					object value = sk1.GetValue("LocalEwsPos");
+					if (value == null)
+					{
+						ews = "https://" + GetLocalFQDN() + ":444";
+					}
+					else
+					{
+						ews = (string) value;
+					}
 				}
 
 				// The stored value must hold no path, because the EWS path is always appended.
@@ -169,12 +171,13 @@ namespace hookE15Store
             try
             {
                 RegistryKey key = Registry.LocalMachine;
-                RegistryKey sk1 = key.OpenSubKey(SMEX_REGISTRY_LOCATION, true);
-
-                object value = sk1.GetValue(REGISTRY_KEY_EWS_MAIL_LOAD_NUMBER);
-                if (value != null)
+                using (RegistryKey sk1 = key.OpenSubKey(SMEX_REGISTRY_LOCATION, true))
                 {
-                    mailLoadNum = (int)value;
+                    object value = sk1.GetValue(REGISTRY_KEY_EWS_MAIL_LOAD_NUMBER);
+                    if (value != null)
+                    {
+                        mailLoadNum = (int)value;
+                    }
                 }
             }
             catch (Exception e)
@@ -201,17 +204,19 @@ namespace hookE15Store
 					utilDebug.LogMsg("Processor num: " + m_coreNum.ToString(), "Utilities.GetFeatureRequiredInfo()");
 
 					RegistryKey key = Registry.LocalMachine;
-					RegistryKey sk1 = key.OpenSubKey(SMEX_REGISTRY_LOCATION, true);
-
-					int cpuUsageSwitch = (int) sk1.GetValue("CpuUsageControlSwitch");
-					m_cpuUsage = (int)sk1.GetValue("CpuUsageMsSs");
-					m_cpuUsageSwitch = cpuUsageSwitch;
+					using (RegistryKey sk1 = key.OpenSubKey(SMEX_REGISTRY_LOCATION, true))
+					{
+						int cpuUsageSwitch = (int) sk1.GetValue("CpuUsageControlSwitch");
+						m_cpuUsage = (int)sk1.GetValue("CpuUsageMsSs");
+						m_cpuUsageSwitch = m_cpuUsage > 0 ? cpuUsageSwitch : 0;
+					}
 
 					utilDebug.LogMsg("CPU usage switch: " + m_cpuUsageSwitch.ToString(), "Utilities.GetFeatureRequiredInfo()");
 					utilDebug.LogMsg("CPU usage: " + m_cpuUsage.ToString(), "Utilities.GetFeatureRequiredInfo()");
 
 					// The fields and the timestamp are set only after both values are read. After a
-					// failure the next call retries, and the earlier values stay in effect.
+					// failure the next call retries, and the earlier values stay in effect. A limit
+					// of zero or less switches the control off.
 					m_lastGetInfoTime = currTimeSpn;
                 }
                 catch (Exception ex)

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Reflection;
 using Microsoft.Win32;
 using Xunit;
 
@@ -69,11 +70,10 @@ namespace hookE15Store.Tests
 		[Fact]
 		public void GetMailLoadNumber_ReadsADwordAndGivesOneForAString()
 		{
-			RegistryKey key = CreateKey();
-			key.SetValue("EWSMailLoadNumber", 7, RegistryValueKind.DWord);
+			CreateKey().SetValue("EWSMailLoadNumber", 7, RegistryValueKind.DWord);
 			Assert.Equal(7, Utilities.GetMailLoadNumber());
 
-			key.SetValue("EWSMailLoadNumber", "7");
+			CreateKey().SetValue("EWSMailLoadNumber", "7");
 			Assert.Equal(1, Utilities.GetMailLoadNumber());
 		}
 
@@ -82,14 +82,20 @@ namespace hookE15Store.Tests
 		{
 			// A failed read keeps the earlier, switched-off settings; a read holds for 10 s, so it
 			// comes first.
-			RegistryKey key = CreateKey();
-			key.SetValue("CpuUsageControlSwitch", 1, RegistryValueKind.DWord);
+			CreateKey().SetValue("CpuUsageControlSwitch", 1, RegistryValueKind.DWord);
 			TimeSpan prevThreadTime = TimeSpan.Zero;
 			Assert.True(Utilities.CpuUsageControl(ref prevThreadTime));
 			Assert.Equal(TimeSpan.Zero, prevThreadTime);
 
-			key.SetValue("CpuUsageControlSwitch", 0, RegistryValueKind.DWord);
-			key.SetValue("CpuUsageMsSs", 25, RegistryValueKind.DWord);
+			CreateKey().SetValue("CpuUsageControlSwitch", 0, RegistryValueKind.DWord);
+			CreateKey().SetValue("CpuUsageMsSs", 25, RegistryValueKind.DWord);
+			Assert.True(Utilities.CpuUsageControl(ref prevThreadTime));
+			Assert.Equal(TimeSpan.Zero, prevThreadTime);
+
+			// A limit of zero switches the control off. The timestamp is reset so the key is reread.
+			typeof(Utilities).GetField("m_lastGetInfoTime", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, TimeSpan.Zero);
+			CreateKey().SetValue("CpuUsageControlSwitch", 1, RegistryValueKind.DWord);
+			CreateKey().SetValue("CpuUsageMsSs", 0, RegistryValueKind.DWord);
 			Assert.True(Utilities.CpuUsageControl(ref prevThreadTime));
 			Assert.Equal(TimeSpan.Zero, prevThreadTime);
 		}
