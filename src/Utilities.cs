@@ -76,7 +76,7 @@ namespace hookE15Store
 							// limit. Example: 300 ms spent at a 25 percent limit gives 300 / 25 *
 							// 75 = 900 ms of sleep. A limit of zero or less switches the control
 							// off when it is read, so it never gets here.
-							int sleepMSec = (int)(((timeSpent.TotalMilliseconds) / m_cpuUsage) * (double)(100 - m_cpuUsage));
+							int sleepMSec = (int)(timeSpent.TotalMilliseconds / m_cpuUsage * (100 - m_cpuUsage));
 							utilDebug.LogMsg("Sleep this thread for " + sleepMSec.ToString() + " milliseconds", "Utilities.CpuUsageControl()");
 							Thread.Sleep(sleepMSec);
 						}
@@ -98,8 +98,7 @@ namespace hookE15Store
 			string ews = string.Empty;
 			try
 			{
-				RegistryKey key = Registry.LocalMachine;
-				using (RegistryKey sk1 = key.OpenSubKey(SMEX_REGISTRY_LOCATION, true))
+				using (RegistryKey sk1 = Registry.LocalMachine.OpenSubKey(SMEX_REGISTRY_LOCATION, true))
 				{
 					object value = sk1.GetValue("LocalEwsPos");
 					if (value == null)
@@ -170,8 +169,7 @@ namespace hookE15Store
 
             try
             {
-                RegistryKey key = Registry.LocalMachine;
-                using (RegistryKey sk1 = key.OpenSubKey(SMEX_REGISTRY_LOCATION, true))
+                using (RegistryKey sk1 = Registry.LocalMachine.OpenSubKey(SMEX_REGISTRY_LOCATION, true))
                 {
                     object value = sk1.GetValue(REGISTRY_KEY_EWS_MAIL_LOAD_NUMBER);
                     if (value != null)
@@ -203,8 +201,7 @@ namespace hookE15Store
 					m_coreNum = Environment.ProcessorCount;
 					utilDebug.LogMsg("Processor num: " + m_coreNum.ToString(), "Utilities.GetFeatureRequiredInfo()");
 
-					RegistryKey key = Registry.LocalMachine;
-					using (RegistryKey sk1 = key.OpenSubKey(SMEX_REGISTRY_LOCATION, true))
+					using (RegistryKey sk1 = Registry.LocalMachine.OpenSubKey(SMEX_REGISTRY_LOCATION, true))
 					{
 						int cpuUsageSwitch = (int) sk1.GetValue("CpuUsageControlSwitch");
 						m_cpuUsage = (int)sk1.GetValue("CpuUsageMsSs");
@@ -236,7 +233,7 @@ namespace hookE15Store
 		static int m_coreNum;
 		static int m_cpuUsageSwitch;
 		static int m_cpuUsage;
-		static TimeSpan m_lastGetInfoTime = new TimeSpan(0);
+		static TimeSpan m_lastGetInfoTime = TimeSpan.Zero;
 		
 		#endregion // Member Fields
 	}
