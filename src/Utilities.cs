@@ -98,9 +98,9 @@ namespace hookE15Store
 			string ews = string.Empty;
 			try
 			{
-				using (RegistryKey sk1 = Registry.LocalMachine.OpenSubKey(SMEX_REGISTRY_LOCATION, true))
+				using (RegistryKey settingsKey = Registry.LocalMachine.OpenSubKey(SMEX_REGISTRY_LOCATION, true))
 				{
-					object value = sk1.GetValue("LocalEwsPos");
+					object value = settingsKey.GetValue("LocalEwsPos");
 					if (value == null)
 					{
 						ews = "https://" + GetLocalFQDN() + ":444";
@@ -169,9 +169,9 @@ namespace hookE15Store
 
             try
             {
-                using (RegistryKey sk1 = Registry.LocalMachine.OpenSubKey(SMEX_REGISTRY_LOCATION, true))
+                using (RegistryKey settingsKey = Registry.LocalMachine.OpenSubKey(SMEX_REGISTRY_LOCATION, true))
                 {
-                    object value = sk1.GetValue(REGISTRY_KEY_EWS_MAIL_LOAD_NUMBER);
+                    object value = settingsKey.GetValue(REGISTRY_KEY_EWS_MAIL_LOAD_NUMBER);
                     if (value != null)
                     {
                         mailLoadNum = (int)value;
@@ -201,10 +201,10 @@ namespace hookE15Store
 					m_coreNum = Environment.ProcessorCount;
 					utilDebug.LogMsg("Processor num: " + m_coreNum.ToString(), "Utilities.GetFeatureRequiredInfo()");
 
-					using (RegistryKey sk1 = Registry.LocalMachine.OpenSubKey(SMEX_REGISTRY_LOCATION, true))
+					using (RegistryKey settingsKey = Registry.LocalMachine.OpenSubKey(SMEX_REGISTRY_LOCATION, true))
 					{
-						int cpuUsageSwitch = (int) sk1.GetValue("CpuUsageControlSwitch");
-						m_cpuUsage = (int)sk1.GetValue("CpuUsageMsSs");
+						int cpuUsageSwitch = (int) settingsKey.GetValue("CpuUsageControlSwitch");
+						m_cpuUsage = (int)settingsKey.GetValue("CpuUsageMsSs");
 						m_cpuUsageSwitch = m_cpuUsage > 0 ? cpuUsageSwitch : 0;
 					}
 
